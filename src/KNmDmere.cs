@@ -57,7 +57,7 @@ namespace KNmDmereBD
 
         /// <summary>
         /// Forwards a delta to the provider. A connection failure or a timeout triggers one
-        /// reconnect and one retry.
+        /// reconnect, but not a second send, as the server may already have applied the delta.
         /// </summary>
         public object AS_ApplyUpdates(string ProviderName, object Delta, int MaxErrors, out int ErrorCount, ref object OwnerData)
         {
@@ -81,33 +81,17 @@ namespace KNmDmereBD
             {
                 throw new COMException(ex.Message);
             }
-            catch (CommunicationException)
+            catch (CommunicationException ex)
             {
-                // An exception thrown by the retry is not caught by the sibling handlers, so it
+                // An exception thrown by the reconnect is not caught by the sibling handlers, so it
                 // reaches the COM caller without being wrapped.
                 InicializaServer();
-                object retObj = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-                if (retObj == null)
-                {
-                    return DBNull.Value;
-                }
-                else
-                {
-                    return retObj;
-                }
+                throw new COMException(ex.GetType().FullName + Message);
             }
-            catch (System.TimeoutException)
+            catch (System.TimeoutException ex)
             {
                 InicializaServer();
-                object retObj = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-                if (retObj == null)
-                {
-                    return DBNull.Value;
-                }
-                else
-                {
-                    return retObj;
-                }
+                throw new COMException(ex.GetType().FullName + Message);
             }
             catch (Exception ex)
             {
@@ -328,8 +312,7 @@ namespace KNmDmereBD
         private void InicializaServer()
         {
             Set_Appserver(g_valueA, g_valueB);
-            // Only a result of 1 counts as a login failure. A login that itself hits a connection
-            // error returns 0, so the retry then goes ahead on the new channel.
+            // A result of 1 is a login failure, also when the login itself hits a connection error.
             if (ProgramLogin(g_data_in, out g_data_out, out g_Txterror) == 1)
             {
                 throw new COMException(g_Txterror);
@@ -361,13 +344,13 @@ namespace KNmDmereBD
             {
                 p_data_out = 0;
                 p_txtError = ex.Message;
-                return 0;
+                return 1;
             }
             catch (System.TimeoutException ex)
             {
                 p_data_out = 0;
                 p_txtError = ex.Message;
-                return 0;
+                return 1;
             }
             catch (Exception ex)
             {
@@ -376,11 +359,12 @@ namespace KNmDmereBD
         }
 
         /// <summary>
-        /// Replaces the channel on every call. The two values are passed straight to ServiceWrapper
-        /// and kept for reconnects.
+        /// Closes the previous channel and opens a new one on every call. The two values are passed
+        /// straight to ServiceWrapper and kept for reconnects.
         /// </summary>
         public void Set_Appserver(string valueA, string valueB)
         {
+            Dispose();
             g_valueA = valueA;
             g_valueB = valueB;
 
@@ -557,9 +541,9 @@ namespace KNmDmereBD
         }
 
         /// <summary>
-        /// Runs SQL through the server. On a connection failure or a timeout it reconnects, logs in
-        /// again and runs the statement once more, so the statement can be executed twice if the
-        /// first run reached the server.
+        /// Runs SQL through the server. On a connection failure or a timeout it reconnects and logs
+        /// in again, but does not run the statement once more, as the first run may have reached
+        /// the server.
         /// </summary>
         public int EjecutarSQL(object pDataIN, out object pDataOUT, out string pStError)
         {
@@ -575,25 +559,15 @@ namespace KNmDmereBD
             {
                 throw new COMException(ex.Message);
             }
-            catch (CommunicationException)
+            catch (CommunicationException ex)
             {
                 InicializaServer();
-                // The input is cast again because the variable from the try block is out of scope
-                // here.
-                object[] pDataINVar = (object[])pDataIN;
-                object[] pDataOUTVar;
-                int resp = com.EjecutarSQL(pDataINVar, out pDataOUTVar, out pStError);
-                pDataOUT = pDataOUTVar;
-                return resp;
+                throw new COMException(ex.GetType().FullName + "  " + Message);
             }
-            catch (TimeoutException)
+            catch (TimeoutException ex)
             {
                 InicializaServer();
-                object[] pDataINVar = (object[])pDataIN;
-                object[] pDataOUTVar;
-                int resp = com.EjecutarSQL(pDataINVar, out pDataOUTVar, out pStError);
-                pDataOUT = pDataOUTVar;
-                return resp;
+                throw new COMException(ex.GetType().FullName + "  " + Message);
             }
             catch (Exception ex)
             {

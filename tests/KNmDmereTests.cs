@@ -4,8 +4,10 @@ namespace KNmDmereBD.Tests
     using KNmDmereServer;
     using Midas;
     using System;
+    using System.Reflection;
     using System.Runtime.InteropServices;
     using System.ServiceModel;
+    using System.Threading;
     using Xunit;
 
     /// <summary>
@@ -15,6 +17,11 @@ namespace KNmDmereBD.Tests
     {
         const int Puerto = 18093;
         const string Clave = "secreto";
+        /// <summary>
+        /// A statement that keeps the server busy well past the 300 ms after which CortarDurante drops
+        /// the connection.
+        /// </summary>
+        const string Lenta = "insert into {0} select count(*) from (with recursive q(x) as (select 1 union all select x + 1 from q where x < 5000000) select x from q)";
         static ServiceHost host = Servicio.Hospedar(Puerto, Clave);
         object owner;
         object salida;
@@ -38,6 +45,23 @@ namespace KNmDmereBD.Tests
             KNmDmere objeto = Conectar();
             Assert.Equal(0, objeto.ProgramLogin(new object[] { "ana", Clave }, out salida, out error));
             return objeto;
+        }
+
+        /// <summary>
+        /// Drops the connection while the server runs Lenta on tabla, then counts the rows that it
+        /// left. Mono's host stalls once it fails to answer on the dropped connection, so it is
+        /// opened again.
+        /// </summary>
+        object[] CortarDurante(Action<KNmDmere, string> llamada, string tabla)
+        {
+            KNmDmere objeto = Ingresar();
+            Sql(objeto, "create table " + tabla + " (n)");
+            IClientChannel canal = (IClientChannel)typeof(KNmDmere).GetField("com", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(objeto);
+            new Thread(() => { Thread.Sleep(300); canal.Abort(); }).Start();
+            Assert.Throws<COMException>(() => llamada(objeto, string.Format(Lenta, tabla)));
+            object[] filas = Sql(objeto, "select count(*) from " + tabla);
+            Reabrir();
+            return filas;
         }
 
         object[] Sql(IKNmDmere objeto, params object[] datos)
@@ -64,6 +88,7 @@ namespace KNmDmereBD.Tests
             Assert.Equal(new object[] { "7\tsiete" }, Sql(objeto, "select * from sql1"));
             Assert.Equal(1, objeto.EjecutarSQL(new object[] { "select * from nada" }, out salida, out error));
             Assert.Contains("nada", error);
+            Assert.Equal(new object[] { "1" }, CortarDurante((o, lenta) => Sql(o, lenta), "sql2"));
         }
 
         [Fact]
@@ -90,6 +115,7 @@ namespace KNmDmereBD.Tests
             Assert.Equal(new object[] { "5" }, Sql(objeto, "select * from upd1"));
             Assert.Contains("nada", (string)objeto.AS_ApplyUpdates("upd1", "insert into nada values (1)\ninsert into upd1 values (6)", -1, out errores, ref owner));
             Assert.Equal(1, errores);
+            Assert.Equal(new object[] { "1" }, CortarDurante((o, lenta) => o.AS_ApplyUpdates("upd2", lenta, -1, out errores, ref owner), "upd2"));
         }
 
         [Fact]
@@ -162,6 +188,7 @@ namespace KNmDmereBD.Tests
         {
             KNmDmere objeto = Ingresar();
             Reabrir();
+            Assert.Throws<COMException>(() => Sql(objeto, "select 1"));
             Assert.Equal(new object[] { "1" }, Sql(objeto, "select 1"));
             Reabrir();
             object parametros = DBNull.Value;
