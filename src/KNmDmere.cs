@@ -14,7 +14,7 @@ namespace KNmDmereBD
     Guid("D50A9518-F3A0-4039-A06C-23C42CD6198C")]
     public interface IKNmDmere
     {
-        void Set_Appserver(string valueA, string valueB);
+        void Set_Appserver(string servidor, string puerto);
         int ProgramLogin(object p_data_in, out object p_data_out, out string p_txtError);
         int Generic(object pDataIN, out object pDataOUT);
         DateTime BuscarFechaServidor();
@@ -52,8 +52,8 @@ namespace KNmDmereBD
         /// Connection values from the last Set_Appserver call, reused by InicializaServer to
         /// rebuild the channel.
         /// </summary>
-        string g_valueA;
-        string g_valueB;
+        string g_servidor;
+        string g_puerto;
 
         /// <summary>
         /// Forwards a delta to the provider. A connection failure or a timeout triggers one
@@ -311,7 +311,7 @@ namespace KNmDmereBD
         /// </summary>
         private void InicializaServer()
         {
-            Set_Appserver(g_valueA, g_valueB);
+            Set_Appserver(g_servidor, g_puerto);
             // A result of 1 is a login failure, also when the login itself hits a connection error.
             if (ProgramLogin(g_data_in, out g_data_out, out g_Txterror) == 1)
             {
@@ -362,13 +362,13 @@ namespace KNmDmereBD
         /// Closes the previous channel and opens a new one on every call. The two values are passed
         /// straight to ServiceWrapper and kept for reconnects.
         /// </summary>
-        public void Set_Appserver(string valueA, string valueB)
+        public void Set_Appserver(string servidor, string puerto)
         {
             Dispose();
-            g_valueA = valueA;
-            g_valueB = valueB;
+            g_servidor = servidor;
+            g_puerto = puerto;
 
-            com = new ServiceWrapper<ServiceReference.IKNmDmereWCF>(valueA, valueB).Channel;
+            com = new ServiceWrapper<ServiceReference.IKNmDmereWCF>(servidor, puerto).Channel;
         }
 
         /// <summary>
