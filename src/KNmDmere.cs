@@ -110,8 +110,7 @@ namespace KNmDmereBD
                 CommandText = "";
             }
 
-            // A DBNull Params becomes "" and is then wrapped into a one-element array, giving { ""
-            // }.
+            // A DBNull Params becomes "" and is then wrapped into a one-element array: { "" }.
             if (Params is DBNull)
             {
                 Params = "";
@@ -119,7 +118,7 @@ namespace KNmDmereBD
 
             object[] ArrayParams;
             // A scalar Params is wrapped as well, so a value of 5 is sent as { 5 }.
-            if (Params is object[] && !(Params is DBNull))
+            if (Params is object[])
             {
                 ArrayParams = (object[])Params;
             }
@@ -179,8 +178,7 @@ namespace KNmDmereBD
             }
             try
             {
-                object retObject = com.AS_DataRequest(ProviderName, ArrayData);
-                return retObject;
+                return com.AS_DataRequest(ProviderName, ArrayData);
             }
             catch (FaultException ex)
             {
@@ -189,8 +187,7 @@ namespace KNmDmereBD
             catch (CommunicationException)
             {
                 InicializaServer();
-                object retObject = com.AS_DataRequest(ProviderName, ArrayData);
-                return retObject;
+                return com.AS_DataRequest(ProviderName, ArrayData);
             }
             catch (TimeoutException ex)
             {
@@ -493,9 +490,7 @@ namespace KNmDmereBD
             try
             {
                 object[] pDataINVar = (object[])pDataIN;
-
-                int respuesta = com.GenerarRMT(pDataINVar);
-                return respuesta;
+                return com.GenerarRMT(pDataINVar);
             }
             catch (FaultException ex)
             {
